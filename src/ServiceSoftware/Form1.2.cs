@@ -1,0 +1,28 @@
+using System.Windows.Forms;
+
+namespace ServiceSoftware
+{
+    public partial class Form1 : System.Windows.Forms.Form
+    {
+        /// <summary>
+        /// Builds the designer controls before any field is touched, so later setup sees a complete
+        /// window.
+        /// </summary>
+        public Form1()
+        {
+            InitializeComponent();
+            BootloaderBinaryReader = null;
+
+        }
+
+        private void DisposeComponents()
+        {
+            // Components may never have been created, so the null check avoids disposing nothing.
+            if (components != null)
+            {
+                components.Dispose();
+            }
+        }
+
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+
+namespace msclr.interop
+{
+    class NativeBufferOwner : context_node_base, IDisposable
+    {
+        unsafe sbyte* _ptr;
+
+        private unsafe void ReleaseHandle()
+        {
+            Module1.rr((void*)_ptr);
+            GC.KeepAlive(this);
+        }
+
+        private unsafe void Release()
+        {
+            Module1.rr((void*)_ptr);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Both branches free the same pointer through Module1.rr, so disposing and finalizer-style
+        /// paths behave alike.
+        /// </summary>
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Module1.rr((void*)_ptr);
+                GC.KeepAlive(this);
+            }
+            else
+            {
+                Release();
+            }
+        }
+
+        /// <summary>
+        /// Calling Dispose twice passes the same pointer to Module1.rr again, because _ptr is never
+        /// reset.
+        /// </summary>
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+            GC.KeepAlive(this);
+        }
+    }
+}
