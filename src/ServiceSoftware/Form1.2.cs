@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace ServiceSoftware
@@ -12,6 +13,8 @@ namespace ServiceSoftware
         {
             InitializeComponent();
             BootloaderBinaryReader = null;
+            string[] args = Environment.GetCommandLineArgs();
+            textBox_ApplicationArguments.Text = String.Join(" ", args, 1, args.Length - 1);
 
         }
 

@@ -366,13 +366,13 @@ namespace ServiceSoftware
         unsafe private void FTDI_CommError()
 		{
             //lets close the USB communication.
-			if (Module1.lv != null) 
+			if (Module1.ftHandle != null) 
 			{
 				// The port is reset before it is closed, and the handle is cleared so later code
 				// sees that USB is disconnected.
-				Module1.FT_ResetPort(Module1.lv); /* Reset USB device                           */
-				Module1.FT_Close(Module1.lv); /* Close USB device                           */
-				Module1.lv = null;
+				Module1.FT_ResetPort(Module1.ftHandle); /* Reset USB device                           */
+				Module1.FT_Close(Module1.ftHandle); /* Close USB device                           */
+				Module1.ftHandle = null;
 			}
 
             GC.KeepAlive(this);
@@ -431,13 +431,13 @@ namespace ServiceSoftware
 			PAR_Config(8);
 
 			// The bootloader step runs before any service traffic. A pending reset request
-			// (Module1.kw) is turned into Module1.jo, throttled timeouts, and a device reset.
+			// (Module1.ResetDevice_RequestGui) is turned into Module1.jo, throttled timeouts, and a device reset.
 			if (Module1.ld || Module1.lc)
 			{
 				BootloaderRun();
-				if (Module1.kw == true)
+				if (Module1.ResetDevice_RequestGui == true)
 				{
-					Module1.kw = false;
+					Module1.ResetDevice_RequestGui = false;
 					Module1.jo = true;
 					// The timeout is set before ResetTheDevice so the reset itself uses the short
 					// throttle timeouts.
@@ -572,9 +572,9 @@ namespace ServiceSoftware
 
 		private void ServiceEvents()
 		{
-			if (Module1.ky == true)
+			if (Module1.ReadConfig_RequestGui == true)
 			{
-				Module1.ky = false;
+				Module1.ReadConfig_RequestGui = false;
 				PAR_Config(0);
 				if(Module1.ld == false)
                 {
@@ -584,9 +584,9 @@ namespace ServiceSoftware
    
 			// The order is PAR_Config(2) then PAR_Config(1). Flash is only saved if Module1.ld is
 			// still set after both steps.
-			if (Module1.kx == true)
+			if (Module1.WriteConfig_RequestGui == true)
 			{
-				Module1.kx = false;
+				Module1.WriteConfig_RequestGui = false;
 				PAR_Config(2);
 				PAR_Config(1);
 				if(Module1.ld == true){
@@ -700,9 +700,9 @@ namespace ServiceSoftware
 		{
 			Module1.ke = 0;
 
-			if (Module1.ku)
+			if (Module1.PAR_ReadRequest_RequestGui)
             {
-                Module1.ku = false;
+                Module1.PAR_ReadRequest_RequestGui = false;
                 if (Control_ReadParameter())
                 {
                     return;
@@ -711,9 +711,9 @@ namespace ServiceSoftware
                 /* if not done, next one */
             }
 
-            if (Module1.kt)
+            if (Module1.isTxRequest_Float32)
             {
-                Module1.kt = false;
+                Module1.isTxRequest_Float32 = false;
                 if (Control_SetAsFloatParameter())
                 {
                     return;
@@ -721,9 +721,9 @@ namespace ServiceSoftware
                 /* if not done, next one */
             }
 
-            if (Module1.ks)
+            if (Module1.isTxRequest_Int32)
             {
-                Module1.ks = false;
+                Module1.isTxRequest_Int32 = false;
                 if (Control_SetAsintParameter())
                 {
                     return;
@@ -732,9 +732,9 @@ namespace ServiceSoftware
                 /* if not done, next one */
             }
 
-            if (Module1.kr)
+            if (Module1.WriteResetDevice_RequestGui)
             {
-                Module1.kr = false;
+                Module1.WriteResetDevice_RequestGui = false;
                 if (Control_SendReset())
                 {
                     return;
@@ -742,9 +742,9 @@ namespace ServiceSoftware
                 /* if not done, next one */
             }
 
-            if (Module1.kp)
+            if (Module1.isMeParCom_ReadRequest)
             {
-                Module1.kp = false;
+                Module1.isMeParCom_ReadRequest = false;
                 if (Control_ReadLimit())
                 {
                     return;
@@ -753,9 +753,9 @@ namespace ServiceSoftware
                 /* if not done, next one */
             }
 
-            if (Module1.km)
+            if (Module1.isMeComStringTxRequest)
             {
-                Module1.km = false;
+                Module1.isMeComStringTxRequest = false;
 
                 Send_mepar_FileString();
             }
@@ -835,9 +835,9 @@ namespace ServiceSoftware
 			string ErrorMessage = "Firmware Update Error\n" + text;
 
 			// The error text is always stored for the TCP client; a message box is shown only when
-			// Module1.kz is set.
+			// Module1.isBootloader_StartCommand_FromGui is set.
 			BootloaderSeSoTcpErrorText = ErrorMessage;
-			if (Module1.kz)
+			if (Module1.isBootloader_StartCommand_FromGui)
 			{
 				MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
@@ -857,7 +857,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "CRC error detected in the downloaded file.\nPlease 'Reset LDD' and try again." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -866,7 +866,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "The Firmware Identification String does not match. The downloaded firmware is not intended for this device.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -875,7 +875,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "This firmware is not made for this firmware branch.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -884,7 +884,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "The firmware is too old for this device.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -893,7 +893,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "AES decryption failure.\nThe code was encrypted with an different key.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -902,7 +902,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "This firmware is too new for the currently installed firmware version.\nPlease check the Software Release Notes. An intermediate firmware might be needed.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -911,7 +911,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "Unencrypted firmware file detected.\nIt is not possible to install this firmware anymore. Please contact the manufacturer.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -920,7 +920,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "Feature Firmware Update Limit reached. The downloaded file contains a too old firmware.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -929,7 +929,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "Feature Firmware Update Limit reached. The downloaded file contains a too new firmware.\nPlease 'Reset LDD'." + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -939,7 +939,7 @@ namespace ServiceSoftware
 			{
 				string ErrorMessage = "Firmware Update Error:\n" + "Unspecified error" + "\nFlags: " + flagText;
 				BootloaderSeSoTcpErrorText = ErrorMessage;
-				if (Module1.kz)
+				if (Module1.isBootloader_StartCommand_FromGui)
 				{
 					MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
@@ -1231,19 +1231,19 @@ namespace ServiceSoftware
 			// The reply is a placeholder that is only resolved after the queued config operation
 			// has run in CommunicationManagement.
 			SeSoTCP_AddTxMessage("!OK_IF_NO_COM_ERROR!");
-			Module1.kx = true;
+			Module1.WriteConfig_RequestGui = true;
 		}
 
 		private void TCPIF_ReadConfig(string[] Fields)
 		{
 			SeSoTCP_AddTxMessage("!OK_IF_NO_COM_ERROR!");
-			Module1.ky = true;
+			Module1.ReadConfig_RequestGui = true;
 		}
 
 		private void TCPIF_ResetLDD(string[] Fields)
 		{
 			// This only queues the reset; CommunicationManagement performs it on the next pass.
-			Module1.kw = true;
+			Module1.ResetDevice_RequestGui = true;
 			SeSoTCP_AddTxMessage("OK");
 		}
 
