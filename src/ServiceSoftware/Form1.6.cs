@@ -633,7 +633,7 @@ namespace ServiceSoftware
                     double percent;
                     BootloaderSeSoTcpStatuses bootloaderStatus = BootloaderSeSoTcpStatus;
                     String bootloaderStatusString = Enum.GetName(typeof(BootloaderSeSoTcpStatuses), bootloaderStatus);
-                    string errorString = BootloaderSeSoTcpErrorText.Replace("\n", ". ");
+                    string errorString = (BootloaderSeSoTcpErrorText ?? "").Replace("\n", ". ");
                     max = 100.0 / progressBar_Bootloader.Maximum;
                     percent = progressBar_Bootloader.Value * max;
 

@@ -65,6 +65,7 @@ namespace ServiceSoftware
 
         private void button_UpdateDevice_Click(object sender, EventArgs e)
         {
+            Module1.isBootloader_StartCommand_FromGui = true;
             Module1.isBootloader_StartUpdateRequest = true;
         }
 
