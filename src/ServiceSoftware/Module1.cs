@@ -67,8 +67,6 @@ public static unsafe class Module1
     [DllImport("ftd2xx")]
     public static extern uint FT_SetBaudRate(void* ftHandle, uint dwBaudRate);
     [DllImport("ftd2xx")]
-    public static extern uint FT_SetDataCharacteristics(void* ftHandle, byte uWordLength, byte uStopBits, byte uParity);
-    [DllImport("ftd2xx")]
     public static extern uint FT_SetTimeouts(void* ftHandle, uint dwReadTimeout, uint dwWriteTimeout);
     [DllImport("ftd2xx")]
     public static extern uint FT_Purge(void* ftHandle, uint dwMask);
@@ -76,8 +74,6 @@ public static unsafe class Module1
     public static extern uint FT_Write(void* ftHandle, byte* lpBuffer, uint dwBytesToWrite, uint* lpdwBytesWritten);
     [DllImport("ftd2xx")]
     public static extern uint FT_Read(void* ftHandle, byte* lpBuffer, uint dwBytesToRead, uint* lpdwBytesReturned);
-    [DllImport("ftd2xx")]
-    public static extern uint FT_GetQueueStatus(void* ftHandle, uint* dwRxBytes);
     [DllImport("ftd2xx")]
     public static extern uint FT_ResetPort(void* ftHandle);
     [DllImport("ftd2xx")]
