@@ -196,6 +196,15 @@ namespace ServiceSoftware
             Lbl(g, "Device", 370, y, 80);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                DisposeComponents();
+            }
+            base.Dispose(disposing);
+        }
+
         private void InitializeComponent()
         {
             GroupBox g, h;

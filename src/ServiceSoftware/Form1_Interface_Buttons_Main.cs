@@ -143,6 +143,7 @@ namespace ServiceSoftware
 
         private void button_LUT_LoadCSVFile_Click_1(object sender, EventArgs e)
         {
+            LUT_LoadCSVFile();
         }
 
         private void button_LUT_Download_Click_1(object sender, EventArgs e)
