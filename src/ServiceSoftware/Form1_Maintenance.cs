@@ -68,7 +68,7 @@ namespace ServiceSoftware
         }
 
         /* Shows a feature's status and time remaining; hides its controls (tab pages leave their TabControl) while locked */
-        private unsafe void FeatureUnlock_UpdateFeatureStatus(int StatusId, int TimeId, Label Status, Label TimeRemaining, Control[] controls, int Feature)
+        private void FeatureUnlock_UpdateFeatureStatus(int StatusId, int TimeId, Label Status, Label TimeRemaining, Control[] controls, int Feature)
         {
             uint s, t;
             if (!FKU_Due || !COM_ReadPar(StatusId, 1, out s) || !COM_ReadPar(TimeId, 1, out t))
@@ -76,10 +76,8 @@ namespace ServiceSoftware
                 return;
             }
             bool on = s == 1;
-            int c = -1, n = (int)t;
             Status.Text = on ? "Unlocked" : "Locked";
-            TimeRemaining.Text = Counter_TimeFormatPart(n / 86400, "day", &c, false) + Counter_TimeFormatPart(n / 3600 % 24, "hour", &c, false)
-                + Counter_TimeFormatPart(n / 60 % 60, "minute", &c, false) + Counter_TimeFormatPart(n % 60, "second", &c, true);
+            TimeRemaining.Text = Counter_FormatTime((int)t);
             foreach (Control x in controls)
             {
                 TabPage p = x as TabPage;

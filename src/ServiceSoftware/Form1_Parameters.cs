@@ -605,16 +605,21 @@ FKU_FeedForward_Status 54015 1 IR");
             label_Bar_ActCurrent.ForeColor = label_Bar_ActVoltage.ForeColor = v == 1 ? SystemColors.ControlText : SystemColors.GrayText;
         }
 
-        /* Counter in seconds -> e.g. "2 days, 3 hours" (first two units from the first non-zero), Tag = seconds */
-        private unsafe void Counter_FormatLabel(int ParId, Label label)
+        /* Seconds -> e.g. "2 days, 3 hours" (first two units from the first non-zero) */
+        private unsafe string Counter_FormatTime(int s)
+        {
+            int c = -1;
+            return Counter_TimeFormatPart(s / 86400, "day", &c, false) + Counter_TimeFormatPart(s / 3600 % 24, "hour", &c, false)
+                + Counter_TimeFormatPart(s / 60 % 60, "minute", &c, false) + Counter_TimeFormatPart(s % 60, "second", &c, true);
+        }
+
+        /* Counter in seconds -> label, Tag = seconds */
+        private void Counter_FormatLabel(int ParId, Label label)
         {
             uint v;
             if (!COM_ReadPar(ParId, 1, out v))
                 return;
-            int s = (int)v, c = -1;
-            string t = Counter_TimeFormatPart(s / 86400, "day", &c, false) + Counter_TimeFormatPart(s / 3600 % 24, "hour", &c, false)
-                + Counter_TimeFormatPart(s / 60 % 60, "minute", &c, false) + Counter_TimeFormatPart(s % 60, "second", &c, true);
-            PAR_SetLabel(label, t, s.ToString());
+            PAR_SetLabel(label, Counter_FormatTime((int)v), ((int)v).ToString());
         }
     }
 }
