@@ -591,11 +591,17 @@ namespace ServiceSoftware
             /* Maintenance */
             p = tabPage_Maintenance = Page(tabControl1, "Maintenance");
             g = groupBox81 = Grp(p, "Service Communication", 6);
-            Row(g, "Connection", out comboBox_ServiceSoftware_Connection, out label_ServiceSoftware_Connection, new[] { "USB", "Ethernet" });
+            y = NextY(g);
+            label_ServiceSoftware_Connection = Lbl(g, "Connection", 8, y, 190);
+            comboBox_ServiceSoftware_Connection = Cb(g, 200, y, 100, new[] { "USB", "Ethernet" });
             comboBox_ServiceSoftware_Connection.SelectedIndex = 0;
-            Row(g, "Ethernet IP Address", out textBox_Ethernet_IP, out label_Ethernet_IP);
+            y = NextY(g);
+            label_Ethernet_IP = Lbl(g, "Ethernet IP Address", 8, y, 190);
+            Put(g, textBox_Ethernet_IP = new TextBox(), 200, y, 100);
             textBox_Ethernet_IP.Text = "127.0.0.1";
-            Row(g, "Device Address", out textBox_DeviceAddressForServiceCom, out label_DeviceAddressForServiceCom);
+            y = NextY(g);
+            label_DeviceAddressForServiceCom = Lbl(g, "Device Address", 8, y, 190);
+            Put(g, textBox_DeviceAddressForServiceCom = new TextBox(), 200, y, 100);
             textBox_DeviceAddressForServiceCom.Text = "1";
             button_SetDeviceAddressForServiceCom = Btn(g, "Set", 200, NextY(g), 100, button_SetDeviceAddressForServiceCom_Click);
             textBox_ApplicationArguments = Tb(g, "Application Arguments", 186);
@@ -735,7 +741,9 @@ namespace ServiceSoftware
             g = groupBox125 = Grp(p, "RS485 Channel 1", 416);
             Row(g, "Address", out textBox_PAR_RS485_1_ADDRESS, out label_PAR_RS485_1_ADDRESS);
             Row(g, "Reply Delay (ms)", out textBox_PAR_RS485_1_RPL_DELAY, out label_PAR_RS485_1_RPL_DELAY);
-            Row(g, "Baudrate", out textBox_RS485_CH1_BaudRate, out label_RS485_CH1_BaudRate);
+            y = NextY(g);
+            label_RS485_CH1_BaudRate = Lbl(g, "Baudrate", 8, y, 190);
+            Put(g, textBox_RS485_CH1_BaudRate = new TextBox(), 200, y, 100);
             g = groupBox148 = Grp(p, "FreeRTOS Statistics", 826);
             button_LoadFreeRtosStatistics = Btn(g, "Load Statistics", 8, NextY(g), 130, button_LoadFreeRtosStatistics_Click);
             textBox_FreeRtosStatistics = Memo(g, 8, NextY(g), 384, 400);
