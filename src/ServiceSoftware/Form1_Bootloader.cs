@@ -34,6 +34,11 @@ namespace ServiceSoftware
             progressBar_Bootloader.Maximum = 100;
             progressBar_Bootloader.Value = 0;
             label_BootloaderStatus.Text = "Starting";
+            if (!Module1.ld && !Module1.lc)
+            {
+                /* Wrong device or firmware version: enter the bootloader now, so BootloaderRun takes over */
+                BootloaderExec();
+            }
         }
 
         /* One step of the update: start, one data frame of 64 bytes, or the end with the CRC */
@@ -48,6 +53,7 @@ namespace ServiceSoftware
                 }
                 BL_Started = true;
                 Module1.ld = false;
+                Module1.la = false;
                 Module1.lc = true;
                 return;
             }

@@ -9,12 +9,15 @@ namespace ServiceSoftware.Tests
     {
         const string Record = ":0102030405F1\r\n";
 
-        [Fact]
-        public void Firmware_GoodFileOverTcp_Done()
+        [Theory]
+        [InlineData(120)]
+        [InlineData(90)] /* too old: the wrong-version state, updated from there */
+        public void Firmware_GoodFileOverTcp_Done(int fw)
         {
             using (var app = new App(true))
             {
-                app.StartDevice();
+                app.Dev = new LddDevice.Device(App.Port, 1500, fw);
+                app.Dev.Start();
                 app.Connect();
                 string path = App.TempFile("LDDFW;1500;130\r\n" + string.Concat(Enumerable.Repeat(Record, 20)));
                 Assert.Equal("OK", app.Tcp("Bootloader|Start|" + path));
@@ -23,6 +26,7 @@ namespace ServiceSoftware.Tests
                 Assert.Equal(130u, app.Dev.GetValue(102, 1));
                 app.Until(() => Module1.ld, 5, "identify");
                 Assert.Equal("1.30", app.Text("label_uc_Version"));
+                Assert.Equal("Connected", app.Text("label_status"));
             }
         }
 
