@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,15 +14,58 @@ namespace ServiceSoftware.Tests
     /* Jobs 1, 2, 11, 12, 20, 21: start, connect, lost link, bad reply, wrong device, reset, address, TCP, debug */
     public class ConnectionTests
     {
+        /* Starts the built program as the README does; USB, its start choice, reaches the stand-in */
         [Fact]
-        public void Start_WithoutDevice_IsRed()
+        public void Start_ProgramWithTcpArgument_FindsDevice()
         {
-            using (var app = new App())
+            var dev = new LddDevice.Device(App.Port);
+            dev.Start();
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var info = new ProcessStartInfo("mono", "ServiceSoftware.exe -tcp " + port)
             {
-                app.Pass();
-                Assert.True(app.IsRed());
-                Assert.False(Module1.ld);
-                Assert.False(app.Get<Button>("button_ReadConfig").Enabled);
+                WorkingDirectory = Path.GetDirectoryName(typeof(ConnectionTests).Assembly.Location).Replace(Path.Combine("tests", "ServiceSoftware.Tests"), Path.Combine("src", "ServiceSoftware")),
+                UseShellExecute = false
+            };
+            info.EnvironmentVariables["LDD_USB_PORT"] = App.Port.ToString();
+            int pid = Process.Start(info).Id;
+            try
+            {
+                TcpClient tcp = null;
+                Stopwatch sw = Stopwatch.StartNew();
+                while (tcp == null)
+                {
+                    Assert.True(sw.Elapsed.TotalSeconds < 30, "Timed out waiting for the program's TCP server");
+                    try
+                    {
+                        tcp = new TcpClient("127.0.0.1", port);
+                    }
+                    catch (SocketException)
+                    {
+                        Thread.Sleep(200);
+                    }
+                }
+                var reader = new StreamReader(tcp.GetStream());
+                Func<string, string> ask = cmd =>
+                {
+                    byte[] b = Encoding.ASCII.GetBytes(">" + cmd + "\r");
+                    tcp.GetStream().Write(b, 0, b.Length);
+                    return reader.ReadLine();
+                };
+                while (ask("Is Connected") != ">OK")
+                {
+                    Assert.True(sw.Elapsed.TotalSeconds < 30, "Timed out waiting for the device");
+                    Thread.Sleep(200);
+                }
+                Assert.Equal(">12345", ask("Get Parameter|Monitor.Firmware and Hardware Versions.Serial Number"));
+                tcp.Close();
+            }
+            finally
+            {
+                Process.GetProcessById(pid).Kill();
+                dev.Stop();
             }
         }
 
