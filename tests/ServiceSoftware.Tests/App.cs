@@ -46,10 +46,7 @@ namespace ServiceSoftware.Tests
             Module1.lb = 1;
             Module1.im = 0;
             Module1.jq = tcpServer;
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Module1.jp = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            Module1.jp = FreePort();
             Environment.SetEnvironmentVariable("LDD_USB_PORT", null);
             Form = new Form1();
             Form.Show();
@@ -67,6 +64,16 @@ namespace ServiceSoftware.Tests
                 }
             };
             closer.Start();
+        }
+
+        /* A loopback port no one listens on, for the local TCP server */
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
 
         public T Get<T>(string name)

@@ -20,10 +20,7 @@ namespace ServiceSoftware.Tests
         {
             var dev = new LddDevice.Device(App.Port);
             dev.Start();
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = App.FreePort();
             var info = new ProcessStartInfo("mono", "ServiceSoftware.exe -tcp " + port)
             {
                 WorkingDirectory = Path.GetDirectoryName(typeof(ConnectionTests).Assembly.Location).Replace(Path.Combine("tests", "ServiceSoftware.Tests"), Path.Combine("src", "ServiceSoftware")),
