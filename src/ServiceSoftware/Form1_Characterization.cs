@@ -14,8 +14,9 @@ namespace ServiceSoftware
         private bool AutoCharacterization_UpdateProgressBar()
         {
             uint v;
-            /* wait until AutoCharacterization_ButtonClick has sent the start */
-            if (!AC_Running || Module1.isStartMeasurement_Status)
+            /* wait until AutoCharacterization_ButtonClick has sent the start; read once more after the end, which can
+               come between the progress and the status read */
+            if (!(AC_Running || AC_MatrixPending) || Module1.isStartMeasurement_Status)
                 return false;
             if (!COM_ReadPar(53001, 1, out v))
                 return true;
