@@ -52,15 +52,10 @@ namespace ServiceSoftware
                 string name = (k < 20 ? "label_I" : "label_V") + (k % 20 + 1);
                 PAR_Control(name).Text = PAR_Format(ParType.Float, v);
             }
-            Label[] calc = { label_PAR_IVCURVE_CALC_OUTPUT_RESISTANCE, label_PAR_IVCURVE_CALC_VOLTAGE_OFFSET,
-                label_PAR_IVCURVE_CALC_SATURATION_CURRENT, label_PAR_IVCURVE_CALC_THERMAL_VOLTAGE,
-                label_PAR_IVCURVE_CALC_SERIES_RESISTANCE };
-            for (int k = 0; k < calc.Length; k++)
+            foreach (ParEntry p in PAR_Table)
             {
-                if (!COM_ReadPar(53050 + k, 1, out v))
+                if (p.Name.StartsWith("IVCURVE_CALC_") && !PAR_Read(p))
                     return;
-                calc[k].Text = PAR_Format(ParType.Float, v);
-                calc[k].Tag = calc[k].Text;
             }
             AC_MatrixPending = false;
         }
@@ -162,7 +157,7 @@ namespace ServiceSoftware
                     Module1.isLUT_Request = false;
                     LUT_Pos = 0;
                     label_LUT_Download_Info.Text = "Download failed";
-                    LUT_ErrorMsg("Download failed" + (COM_LastError != 0 ? " (device error " + COM_LastError + ")." : ": no answer."));
+                    LUT_ErrorMsg("Download failed: " + COM_ErrorText());
                     return;
                 }
             }

@@ -47,7 +47,7 @@ namespace ServiceSoftware
             FKU_Next = DateTime.MinValue;
             if (!COM_WriteText(54000, 1, textBox_PAR_FKU_STORE.Text))
             {
-                FeatureUnlock_ErrorMsg("The licence key was not accepted: " + (COM_LastError == 0 ? "no answer from the device" : ServerErrorCodeToText(COM_LastError)));
+                FeatureUnlock_ErrorMsg("The licence key was not accepted: " + COM_ErrorText());
             }
         }
 
