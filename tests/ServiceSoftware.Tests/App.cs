@@ -120,9 +120,9 @@ namespace ServiceSoftware.Tests
             }
         }
 
-        public Device StartDevice(int type = 1500)
+        public Device StartDevice(int type = 1500, int fw = 120)
         {
-            Dev = new Device(Port, type);
+            Dev = new Device(Port, type, fw);
             Dev.Start();
             return Dev;
         }

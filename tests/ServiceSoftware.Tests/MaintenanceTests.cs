@@ -16,8 +16,7 @@ namespace ServiceSoftware.Tests
         {
             using (var app = new App(true))
             {
-                app.Dev = new LddDevice.Device(App.Port, 1500, fw);
-                app.Dev.Start();
+                app.StartDevice(1500, fw);
                 app.Connect();
                 string path = App.TempFile("LDDFW;1500;130\r\n" + string.Concat(Enumerable.Repeat(Record, 20)));
                 Assert.Equal("OK", app.Tcp("Bootloader|Start|" + path));
