@@ -1053,9 +1053,9 @@ namespace ServiceSoftware
         }
 
 		/// <summary>
-		/// Local TCP command server with four states. 0 starts listening on loopback, 1 accepts one
-		/// client, 2 reads a request, and 3 sends the reply. Each timer tick advances it by at most
-		/// one step.
+		/// Local TCP command server with four states. 0 starts listening on loopback, 1 accepts a
+		/// client, 2 reads a request (or closes the client it has lost and returns to 1), and 3
+		/// sends the reply. Each timer tick advances it by at most one step.
 		/// </summary>
 		private void SeSoTCP_Run()
 		{
@@ -1116,6 +1116,12 @@ namespace ServiceSoftware
 									SeSoTCP_RxMessage = "";
 									Module1.im = 3;
 								}
+							}
+							else if (SeSoTCP_Client.Client.Poll(0, SelectMode.SelectRead) && SeSoTCP_Client.Available == 0)
+							{
+								// Readable with nothing to read: the client has closed.
+								SeSoTCP_Client.Close();
+								Module1.im = 1;
 							}
 						}
 						break;

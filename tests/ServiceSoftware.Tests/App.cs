@@ -188,6 +188,13 @@ namespace ServiceSoftware.Tests
             return r.Trim().TrimStart('>');
         }
 
+        /* Closes this test's client, as a user's client does after a session; the next Tcp call connects anew */
+        public void TcpClose()
+        {
+            tcp.Close();
+            tcp = null;
+        }
+
         public static string TempFile(string text = "")
         {
             string path = Path.GetTempFileName();

@@ -220,11 +220,13 @@ namespace ServiceSoftware.Tests
         }
 
         [Fact]
-        public void Tcp_UnknownCommand_NotSupported()
+        public void Tcp_UnknownCommand_NotSupported_ThenNextClientServed()
         {
             using (var app = new App(true))
             {
                 Assert.Equal("Command not supported", app.Tcp("Foo"));
+                app.TcpClose();
+                Assert.Equal("Command not supported", app.Tcp("Bar"));
             }
         }
 
