@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows.Forms;
 
 namespace ServiceSoftware
@@ -21,8 +22,11 @@ namespace ServiceSoftware
         private void button_login_Click(object sender, EventArgs e)
         {
             string val = textBox_login.Text;
+            // The password is the setting ServicePassword of the program's own configuration file
+            // (ServiceSoftware.exe.config), not a string in the program.
+            string password = String.Intern(ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).AppSettings.Settings["ServicePassword"].Value);
             val = String.IsInterned(val);
-            if (val == "hwcfg")
+            if (val == password)
             {
                 TabPage page = tabPage_ME;
                 tabControl1.TabPages.Add(page);

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -40,6 +41,30 @@ namespace ServiceSoftware.Tests
                 Assert.DoesNotContain(app.Get<TabPage>("tabPage_ME"), app.Get<TabControl>("tabControl1").TabPages.Cast<TabPage>());
                 Assert.Equal("", app.Get<TextBox>("textBox_login").Text);
                 Assert.True(app.Get<Button>("button_login").Enabled);
+            }
+        }
+
+        [Fact]
+        public void Login_PasswordIsTheConfigurationSetting()
+        {
+            string config = typeof(Form1).Assembly.Location + ".config";
+            string original = File.ReadAllText(config);
+            File.WriteAllText(config, original.Replace("value=\"hwcfg\"", "value=\"service2\""));
+            try
+            {
+                using (var app = new App())
+                {
+                    app.Set("textBox_login", "hwcfg");
+                    app.Click("button_login");
+                    Assert.True(app.Get<Button>("button_login").Enabled);
+                    app.Set("textBox_login", "service2");
+                    app.Click("button_login");
+                    Assert.False(app.Get<Button>("button_login").Enabled);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(config, original);
             }
         }
 
