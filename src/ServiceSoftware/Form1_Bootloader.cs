@@ -13,7 +13,7 @@ namespace ServiceSoftware
         private void BootloaderStartRequest()
         {
             Module1.isBootloader_StartUpdateRequest = false;
-            if (Module1.kv)
+            if (Module1.isBootloader_Running)
             {
                 return;
             }
@@ -27,14 +27,14 @@ namespace ServiceSoftware
             BL_Offset = 0;
             BL_Crc = 0xFFFFFFFF;
             BL_Started = false;
-            Module1.kv = true;
-            Module1.jn = true;
+            Module1.isBootloader_Running = true;
+            Module1.isBootloaderMode = true;
             BootloaderSeSoTcpStatus = BootloaderSeSoTcpStatuses.Running;
             progressBar_Bootloader.Minimum = 0;
             progressBar_Bootloader.Maximum = 100;
             progressBar_Bootloader.Value = 0;
             label_BootloaderStatus.Text = "Starting";
-            if (!Module1.ld && !Module1.lc)
+            if (!Module1.isDeviceConnected && !Module1.isBootloaderConnected)
             {
                 /* Wrong device or firmware version: enter the bootloader now, so BootloaderRun takes over */
                 BootloaderExec();
@@ -52,9 +52,9 @@ namespace ServiceSoftware
                     return;
                 }
                 BL_Started = true;
-                Module1.ld = false;
-                Module1.la = false;
-                Module1.lc = true;
+                Module1.isDeviceConnected = false;
+                Module1.isWrongVersionConnected = false;
+                Module1.isBootloaderConnected = true;
                 return;
             }
             if (!FirmwareSource_IsEndOfFile())
@@ -129,8 +129,8 @@ namespace ServiceSoftware
         private void BootloaderClose()
         {
             FirmwareSource_fclose();
-            Module1.kv = false;
-            Module1.jn = false;
+            Module1.isBootloader_Running = false;
+            Module1.isBootloaderMode = false;
         }
     }
 }

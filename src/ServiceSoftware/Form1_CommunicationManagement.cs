@@ -226,11 +226,11 @@ namespace ServiceSoftware
 
         /// <summary>
         /// Every query and set wrapper below returns success (true or 1) without transmitting when
-        /// Module1.le is false. Callers cannot tell that case apart from a real reply.
+        /// Module1.isServiceComValid is false. Callers cannot tell that case apart from a real reply.
         /// </summary>
         unsafe private bool BL_Query(byte adress, uint Length, byte* ucTx_Data)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return true;
             }
@@ -240,7 +240,7 @@ namespace ServiceSoftware
 
         unsafe private bool ME_Query(byte adress, uint Length, byte* ucTx_Data)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return true;
             }
@@ -250,7 +250,7 @@ namespace ServiceSoftware
 
         unsafe private bool Service_Query(byte adress, uint Length, byte* ucTx_Data)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return true;
             }
@@ -260,7 +260,7 @@ namespace ServiceSoftware
 
 		unsafe private byte Service_Set(byte adress, uint Length, byte* ucTx_Buffer)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return 1;
             }
@@ -270,7 +270,7 @@ namespace ServiceSoftware
 
 		unsafe private bool Control_Query(byte adress, uint Length, byte* ucTx_Data)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return true;
             }
@@ -280,7 +280,7 @@ namespace ServiceSoftware
 
 		unsafe private byte Control_Set(byte adress, uint ucLength, byte* ucTx_Buffer)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return 1;
             }
@@ -290,16 +290,16 @@ namespace ServiceSoftware
 
         unsafe private bool _Query(sbyte type, byte adress, uint Length, byte* ucTx_Data)
 		{
-			if(Module1.le == false)
+			if(Module1.isServiceComValid == false)
             {
 				return true;
             }
 
 			// The adress argument is not used here; the target address always comes from
-			// Module1.lb.
-			byte adr = (byte)Module1.lb;
+			// Module1.DeviceAddress.
+			byte adr = (byte)Module1.DeviceAddress;
 
-            if (Module1.ka)
+            if (Module1.isEthernetSelected)
             {
                 return ETH_Query(type, adr, Length, ucTx_Data);
             }
@@ -309,21 +309,21 @@ namespace ServiceSoftware
 
         unsafe private byte SetTransport(sbyte type, byte adress, uint ucLength, byte* ucTx_Buffer)
 		{
-			if( Module1.le == false)
+			if( Module1.isServiceComValid == false)
             {
 				return 1;
             }
 
 		    // Address 255 passes through unchanged, while every other value is replaced by
-		    // Module1.lb.
+		    // Module1.DeviceAddress.
 		    if (adress != 255)
             {
-                adress = (byte)Module1.lb;
+                adress = (byte)Module1.DeviceAddress;
             }
 
-            // Module1.ka selects the Ethernet path. Otherwise the USB path through FTDI D2XX is
+            // Module1.isEthernetSelected selects the Ethernet path. Otherwise the USB path through FTDI D2XX is
             // used.
-            if (Module1.ka)
+            if (Module1.isEthernetSelected)
             {
                 return ETH_Set(type, adress, ucLength, ucTx_Buffer);
             }
@@ -333,7 +333,7 @@ namespace ServiceSoftware
 
 		private int FTDI_GetRandomTimeToWaitForUSB()
 		{
-			if (Module1.jn == true)
+			if (Module1.isBootloaderMode == true)
             {
 				//When we are in bootloader mode, we have to be aggresive, because
 				//The bl does only answer (what should be rare), to communication
@@ -350,8 +350,8 @@ namespace ServiceSoftware
 		{
 			int ms;
 
-			// The reconnect delay is 2000 ms, but only 1 ms while Module1.jn is set.
-			if (Module1.jn != true)
+			// The reconnect delay is 2000 ms, but only 1 ms while Module1.isBootloaderMode is set.
+			if (Module1.isBootloaderMode != true)
             {
 				ms = 2000;
             }
@@ -392,7 +392,7 @@ namespace ServiceSoftware
 
         /// <summary>
         /// This runs from timer_com. The timer stays off for the whole pass so a slow transfer
-        /// cannot re-enter, and it is re-enabled at the end from Module1.ki.
+        /// cannot re-enter, and it is re-enabled at the end from Module1.isTimerComEnabled.
         /// </summary>
         private void CommunicationManagement()
 		{
@@ -401,7 +401,7 @@ namespace ServiceSoftware
 			//Initialization
 			timer_com.Enabled = false;
 
-            if (Module1.ka == true)
+            if (Module1.isEthernetSelected == true)
             {
                 ETH_ComManagement();
             }
@@ -410,7 +410,7 @@ namespace ServiceSoftware
                 FTDI_ComManagement();
             }
 
-			if (Module1.ld == on)
+			if (Module1.isDeviceConnected == on)
 			{
 				button_ReadConfig.Enabled = true;
 				button_WriteConfig.Enabled = true;
@@ -431,21 +431,21 @@ namespace ServiceSoftware
 			PAR_Config(8);
 
 			// The bootloader step runs before any service traffic. A pending reset request
-			// (Module1.ResetDevice_RequestGui) is turned into Module1.jo, throttled timeouts, and a device reset.
-			if (Module1.ld || Module1.lc)
+			// (Module1.ResetDevice_RequestGui) is turned into Module1.isResetPending, throttled timeouts, and a device reset.
+			if (Module1.isDeviceConnected || Module1.isBootloaderConnected)
 			{
 				BootloaderRun();
 				if (Module1.ResetDevice_RequestGui == true)
 				{
 					Module1.ResetDevice_RequestGui = false;
-					Module1.jo = true;
+					Module1.isResetPending = true;
 					// The timeout is set before ResetTheDevice so the reset itself uses the short
 					// throttle timeouts.
 					CommSetTimeout(STimeout.STIME_THROTTLE);
 					ResetTheDevice();
 				}
 
-				if(Module1.ld == on)
+				if(Module1.isDeviceConnected == on)
 				{
 
 					if (checkBox_DisableSericeCom.Checked == false)
@@ -474,7 +474,7 @@ namespace ServiceSoftware
 
 			SeSoTCP_Run();
 
-			timer_com.Enabled = Module1.ki;
+			timer_com.Enabled = Module1.isTimerComEnabled;
 
             GC.KeepAlive(this);
         }
@@ -485,42 +485,42 @@ namespace ServiceSoftware
 			panel_connect.BackColor = Lime;
 			label_status.Text = "Connected";
 			PAR_Config(9);
-			if (Module1.ld)
+			if (Module1.isDeviceConnected)
             {
 				PAR_Config(0);
 				UpdateUniqueId();
                 button_ExportConfig.Enabled = true;
                 button_create_meparFile.Enabled = true;
-                // Clearing Module1.jo here cancels a pending reset once a good read has succeeded.
-                Module1.jo = false; //reset is OK now! /* If a reset is pending, the pending reset gets canceled now. */
+                // Clearing Module1.isResetPending here cancels a pending reset once a good read has succeeded.
+                Module1.isResetPending = false; //reset is OK now! /* If a reset is pending, the pending reset gets canceled now. */
             }
 
             GC.KeepAlive(this);
         }
 
 		/// <summary>
-		/// The body only runs once per failure, because Module1.le is cleared first; later calls do
-		/// nothing until the link is up again. While a reset is pending (Module1.jo), the link is
+		/// The body only runs once per failure, because Module1.isServiceComValid is cleared first; later calls do
+		/// nothing until the link is up again. While a reset is pending (Module1.isResetPending), the link is
 		/// not torn down or reported.
 		/// </summary>
 		private void CommError()
 		{
 			//Service Communcation is valid
-			if(Module1.le)
+			if(Module1.isServiceComValid)
 			{
 				//lets set all flags to false
-				Module1.ld = false;
-				Module1.la = false;
-				Module1.lc = false;
-				Module1.le = false;
+				Module1.isDeviceConnected = false;
+				Module1.isWrongVersionConnected = false;
+				Module1.isBootloaderConnected = false;
+				Module1.isServiceComValid = false;
 
-				if(Module1.jo == false)
+				if(Module1.isResetPending == false)
 				{
 					label_status.Text = "Communication error with Device";
 					Color Red = Color.Red;
 					panel_connect.BackColor = Red;
 
-                    if (Module1.ka == true)
+                    if (Module1.isEthernetSelected == true)
                     {
                         ETH_CommError();
                     }
@@ -547,20 +547,20 @@ namespace ServiceSoftware
 			switch(Timeout)
 			{
 				case STimeout.STIME_READBACK:
-					Module1.ll = (uint)300;
-					Module1.kb = (uint)3000;
+					Module1.ReplyTimeout = (uint)300;
+					Module1.TotalTimeout = (uint)3000;
 					break;
 				case STimeout.STIME_THROTTLE:
-					Module1.ll = (uint)100;
-					Module1.kb = (uint)3000;
+					Module1.ReplyTimeout = (uint)100;
+					Module1.TotalTimeout = (uint)3000;
 					break;
 				case STimeout.STIME_LONG:
-					Module1.ll = (uint)10000;
-					Module1.kb = (uint)32000;
+					Module1.ReplyTimeout = (uint)10000;
+					Module1.TotalTimeout = (uint)32000;
 					break;
 				case STimeout.STIME_NORMAL:
-					Module1.ll = (uint)1000;
-					Module1.kb = (uint)3000;
+					Module1.ReplyTimeout = (uint)1000;
+					Module1.TotalTimeout = (uint)3000;
 					break;
 				default:
 					MessageBox.Show("CommSetTimeout: unexpected case!", "LDD Service Software", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -576,24 +576,24 @@ namespace ServiceSoftware
 			{
 				Module1.ReadConfig_RequestGui = false;
 				PAR_Config(0);
-				if(Module1.ld == false)
+				if(Module1.isDeviceConnected == false)
                 {
 					MessageBox.Show("Read Configuration Error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
 			}
    
-			// The order is PAR_Config(2) then PAR_Config(1). Flash is only saved if Module1.ld is
+			// The order is PAR_Config(2) then PAR_Config(1). Flash is only saved if Module1.isDeviceConnected is
 			// still set after both steps.
 			if (Module1.WriteConfig_RequestGui == true)
 			{
 				Module1.WriteConfig_RequestGui = false;
 				PAR_Config(2);
 				PAR_Config(1);
-				if(Module1.ld == true){
+				if(Module1.isDeviceConnected == true){
 					PAR_TriggerSaveToFlash();
 				}
 
-				if(Module1.ld == false)
+				if(Module1.isDeviceConnected == false)
                 {
 					MessageBox.Show("Write Configuration Error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
@@ -760,9 +760,9 @@ namespace ServiceSoftware
                 Send_mepar_FileString();
             }
 
-            if( Module1.kj )
+            if( Module1.isApplyLicense_Request )
             {
-                Module1.kj = false;
+                Module1.isApplyLicense_Request = false;
                 FeatureUnlock_ApplyLicense();
             }
 		}
@@ -808,20 +808,20 @@ namespace ServiceSoftware
 
 		/// <summary>
 		/// BootloaderExec gets up to 10 calls per timer tick. The loop keeps counting even after
-		/// Module1.kv clears, but calls nothing more.
+		/// Module1.isBootloader_Running clears, but calls nothing more.
 		/// </summary>
 		private void BootloaderRun()
 		{
 			uint Count = 10;
 			do
 			{
-				if (Module1.kv)
+				if (Module1.isBootloader_Running)
 				{
 					BootloaderExec();
 				}
 				Count--;
 			} while (0 < Count);
-			if (!Module1.kv)
+			if (!Module1.isBootloader_Running)
 			{
 				label_BootloaderStatus.Text = "Idle";
 			}
@@ -957,7 +957,7 @@ namespace ServiceSoftware
 		private void BootloaderErrorSetState()
 		{
 			timer_com.Interval = FTDI_GetTimeToWaitForUSB();
-			Module1.kv = false;
+			Module1.isBootloader_Running = false;
 			progressBar_Bootloader.Value = 0;
 			progressBar_Bootloader.Style = ProgressBarStyle.Continuous;
 			BootloaderSeSoTcpStatus = BootloaderSeSoTcpStatuses.Error;
@@ -1060,14 +1060,14 @@ namespace ServiceSoftware
 		private void SeSoTCP_Run()
 		{
 			bool on = true;
-			if (Module1.jq)
+			if (Module1.isSeSoTCP_Enabled)
 			{
-				switch (Module1.im)
+				switch (Module1.SeSoTCP_State)
 				{
 					case 0:
-						SeSoTCP_Listener = new TcpListener(IPAddress.Loopback, Module1.jp);
+						SeSoTCP_Listener = new TcpListener(IPAddress.Loopback, Module1.SeSoTCP_Port);
 						SeSoTCP_Listener.Start();
-						Module1.im = 1;
+						Module1.SeSoTCP_State = 1;
 						break;
 					case 1:
 						if (SeSoTCP_Listener.Pending() == true)
@@ -1077,7 +1077,7 @@ namespace ServiceSoftware
 							NetworkStream stream = client.GetStream();
 							SeSoTCP_Stream = stream;
 							SeSoTCP_RxMessage = "";
-							Module1.im = 2;
+							Module1.SeSoTCP_State = 2;
 						}
 						break;
 					case 2:
@@ -1114,14 +1114,14 @@ namespace ServiceSoftware
 									// Anything received after the carriage return in the same read
 									// is dropped along with the processed frame.
 									SeSoTCP_RxMessage = "";
-									Module1.im = 3;
+									Module1.SeSoTCP_State = 3;
 								}
 							}
 							else if (SeSoTCP_Client.Client.Poll(0, SelectMode.SelectRead) && SeSoTCP_Client.Available == 0)
 							{
 								// Readable with nothing to read: the client has closed.
 								SeSoTCP_Client.Close();
-								Module1.im = 1;
+								Module1.SeSoTCP_State = 1;
 							}
 						}
 						break;
@@ -1129,9 +1129,9 @@ namespace ServiceSoftware
 						// The placeholder is resolved here, one pass after the request was queued.
 						// That lets a Read or Write Config run first and decide between OK and an
 						// error text.
-						if (Module1.ld == on)
+						if (Module1.isDeviceConnected == on)
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "OK");
-						else if (Module1.la == true)
+						else if (Module1.isWrongVersionConnected == true)
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "WORNG_VERSION_CONNECTED");
 						else
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "ERROR COM");
@@ -1146,7 +1146,7 @@ namespace ServiceSoftware
 						SeSoTCP_TxMesssage = MsgToSend;
 						byte[] Msg = System.Text.Encoding.ASCII.GetBytes(MsgToSend);
 						SeSoTCP_Stream.Write(Msg, 0, Msg.Length);
-						Module1.im = 2;
+						Module1.SeSoTCP_State = 2;
 						break;
 				}
             }
@@ -1255,7 +1255,7 @@ namespace ServiceSoftware
 
 		private void TCPIF_IsConnected(string[] Fields)
 		{
-			if (Module1.jo == true)
+			if (Module1.isResetPending == true)
 			{
 				SeSoTCP_AddTxMessage("Reset is pending");
 			}

@@ -156,7 +156,7 @@ namespace ServiceSoftware
 
         private void CSV_SaveMonitorData_Run()
         {
-            if (!Module1.ld)
+            if (!Module1.isDeviceConnected)
                 return;
             DataTable t = dataSet1.Tables["TMonitor"];
             if (!t.Columns.Contains("Time"))

@@ -39,7 +39,7 @@ namespace ServiceSoftware
 
         private void button_Apply_License_Click(object sender, EventArgs e)
         {
-            Module1.kj = true;
+            Module1.isApplyLicense_Request = true;
         }
 
         private void FeatureUnlock_ApplyLicense()

@@ -511,10 +511,10 @@ FKU_FeedForward_Status 54015 1 IR");
             PAR_SetLabel(label_uc_Version, PAR_Version(v[2]), PAR_Version(v[2]));
             PAR_SetLabel(labelM_PAR_VER_HW_SERNR, v[3].ToString(), v[3].ToString());
             PAR_SetLabel(label_uc_BuildNumber, v[4].ToString(), v[4].ToString());
-            Module1.lc = v[6] == 1;
-            Module1.ld = !Module1.lc && v[0] == 1500 && v[2] >= 100;
-            Module1.la = !Module1.lc && !Module1.ld;
-            if (Module1.la)
+            Module1.isBootloaderConnected = v[6] == 1;
+            Module1.isDeviceConnected = !Module1.isBootloaderConnected && v[0] == 1500 && v[2] >= 100;
+            Module1.isWrongVersionConnected = !Module1.isBootloaderConnected && !Module1.isDeviceConnected;
+            if (Module1.isWrongVersionConnected)
             {
                 label_status.Text = "Wrong device or firmware version";
                 panel_connect.BackColor = Color.Orange;
@@ -563,7 +563,7 @@ FKU_FeedForward_Status 54015 1 IR");
         private void SetStateInfo()
         {
             uint err, st;
-            if (Module1.ld)
+            if (Module1.isDeviceConnected)
             {
                 if (!COM_ReadPar(110, 1, out err) || !COM_ReadPar(113, 1, out st))
                     return;
@@ -573,11 +573,11 @@ FKU_FeedForward_Status 54015 1 IR");
                 label_ErrorDescription.Text = err < PAR_ErrorText.Length ? PAR_ErrorText[err] : "Unknown error";
                 return;
             }
-            string t = Module1.la ? "Wrong device or firmware version" : Module1.lc ? "Bootloader" : "Not connected";
+            string t = Module1.isWrongVersionConnected ? "Wrong device or firmware version" : Module1.isBootloaderConnected ? "Bootloader" : "Not connected";
             PAR_SetLabel(label_DriverStatus, t, t);
             PAR_SetLabel(label_CurrentErrorNumber, "-", "");
             label_ErrorDescription.Text = "";
-            button_Reset.Enabled = Module1.lc;
+            button_Reset.Enabled = Module1.isBootloaderConnected;
         }
 
         /* Unique id 105 instances 1..3 as hex */

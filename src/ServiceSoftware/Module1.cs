@@ -6,23 +6,23 @@ using System.Runtime.InteropServices;
 /// </summary>
 public static unsafe class Module1
 {
-    public static bool le;      /* link to the device is valid */
-    public static bool ld;      /* connected to a supported device */
-    public static bool la;      /* connected, but wrong device or version */
-    public static bool lc;      /* device is in its bootloader */
-    public static bool ka;      /* Ethernet selected, else USB */
-    public static bool jn;      /* bootloader mode: short waits */
-    public static bool jo;      /* reset pending */
-    public static bool ki = true;   /* keep timer_com running */
-    public static bool jq;      /* local TCP server on */
-    public static bool kv;      /* firmware update running */
-    public static bool kj;      /* apply licence request */
-    public static int lb = 1;   /* device address */
-    public static int jp;       /* local TCP port */
-    public static int im;       /* local TCP state */
+    public static bool isServiceComValid;       /* link to the device is open */
+    public static bool isDeviceConnected;       /* connected to a supported device */
+    public static bool isWrongVersionConnected; /* connected, but wrong device or version */
+    public static bool isBootloaderConnected;   /* device is in its bootloader */
+    public static bool isEthernetSelected;      /* else USB */
+    public static bool isBootloaderMode;        /* short waits */
+    public static bool isResetPending;
+    public static bool isTimerComEnabled = true;
+    public static bool isSeSoTCP_Enabled;       /* local TCP command server on */
+    public static bool isBootloader_Running;    /* firmware update running */
+    public static bool isApplyLicense_Request;
+    public static int DeviceAddress = 1;
+    public static int SeSoTCP_Port;
+    public static int SeSoTCP_State;
     public static int ke;
-    public static uint ll;      /* reply time-out in ms */
-    public static uint kb;      /* total time-out in ms */
+    public static uint ReplyTimeout;            /* in ms */
+    public static uint TotalTimeout;            /* in ms */
     public static uint bSeSoTimerHandle = 7777u;   /* 7777 = not set */
     public static void* ftHandle;   /* D2XX handle of the USB device */
 
@@ -51,7 +51,7 @@ public static unsafe class Module1
     }
 
     /* Frees native memory taken with Marshal.AllocHGlobal */
-    public static void rr(void* p)
+    public static void FreeNativeMemory(void* p)
     {
         Marshal.FreeHGlobal((IntPtr)p);
     }

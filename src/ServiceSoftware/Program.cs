@@ -15,8 +15,8 @@ namespace ServiceSoftware
             {
                 if (args[i] == "-tcp")
                 {
-                    Module1.jp = Convert.ToInt32(args[i + 1]);
-                    Module1.jq = true;
+                    Module1.SeSoTCP_Port = Convert.ToInt32(args[i + 1]);
+                    Module1.isSeSoTCP_Enabled = true;
                 }
             }
             Application.EnableVisualStyles();

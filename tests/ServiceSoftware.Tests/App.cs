@@ -42,11 +42,11 @@ namespace ServiceSoftware.Tests
                     f.SetValue(null, false);
                 }
             }
-            Module1.ki = true;
-            Module1.lb = 1;
-            Module1.im = 0;
-            Module1.jq = tcpServer;
-            Module1.jp = FreePort();
+            Module1.isTimerComEnabled = true;
+            Module1.DeviceAddress = 1;
+            Module1.SeSoTCP_State = 0;
+            Module1.isSeSoTCP_Enabled = tcpServer;
+            Module1.SeSoTCP_Port = FreePort();
             Environment.SetEnvironmentVariable("LDD_USB_PORT", null);
             Form = new Form1();
             Form.Show();
@@ -143,7 +143,7 @@ namespace ServiceSoftware.Tests
             Set("textBox_Ethernet_IP", "127.0.0.1");
             Set("textBox_DeviceAddressForServiceCom", "1");
             Click("button_SetDeviceAddressForServiceCom");
-            Until(() => Module1.ld || Module1.la, 10, "connection");
+            Until(() => Module1.isDeviceConnected || Module1.isWrongVersionConnected, 10, "connection");
         }
 
         /* Visible once the tab pages around it are chosen */
@@ -170,9 +170,9 @@ namespace ServiceSoftware.Tests
         {
             if (tcp == null)
             {
-                Until(() => Module1.im == 1, 5, "TCP listener");
-                tcp = new TcpClient("127.0.0.1", Module1.jp);
-                Until(() => Module1.im == 2, 5, "TCP accept");
+                Until(() => Module1.SeSoTCP_State == 1, 5, "TCP listener");
+                tcp = new TcpClient("127.0.0.1", Module1.SeSoTCP_Port);
+                Until(() => Module1.SeSoTCP_State == 2, 5, "TCP accept");
             }
             byte[] b = Encoding.ASCII.GetBytes(">" + cmd + "\r");
             tcp.GetStream().Write(b, 0, b.Length);
@@ -205,7 +205,7 @@ namespace ServiceSoftware.Tests
         public void Dispose()
         {
             closer.Stop();
-            Module1.jq = false;
+            Module1.isSeSoTCP_Enabled = false;
             var listener = Get<TcpListener>("SeSoTCP_Listener");
             if (listener != null)
             {

@@ -41,8 +41,8 @@ namespace ServiceSoftware.Tests
                 Assert.Empty(app.Messages);
                 Assert.Equal(2.5f, app.DevFloat(2001));
                 Assert.Equal("OK", app.Tcp("Reset LDD"));
-                app.Until(() => Module1.jo, 5, "reset");
-                app.Until(() => Module1.ld && !Module1.jo, 10, "reconnect after reset");
+                app.Until(() => Module1.isResetPending, 5, "reset");
+                app.Until(() => Module1.isDeviceConnected && !Module1.isResetPending, 10, "reconnect after reset");
                 Assert.Equal(2.5f, app.DevFloat(2001));
                 Assert.Equal("2.5", app.Text("label_PAR_LDD_NOM_CURRENT"));
                 app.Set("textBox_PAR_LDD_PID_KP", "0.75");

@@ -75,8 +75,8 @@ namespace ServiceSoftware.Tests
             {
                 app.StartDevice();
                 app.Connect(ethernet);
-                Assert.True(Module1.ld);
-                Assert.Equal(ethernet, Module1.ka);
+                Assert.True(Module1.isDeviceConnected);
+                Assert.Equal(ethernet, Module1.isEthernetSelected);
                 Assert.Equal("Connected", app.Text("label_status"));
                 Assert.Equal(Color.Lime, app.Get<Panel>("panel_connect").BackColor);
                 Assert.Equal("1.20", app.Text("label_uc_Version"));
@@ -99,7 +99,7 @@ namespace ServiceSoftware.Tests
                 Assert.Equal("Communication error with Device", app.Text("label_status"));
                 Assert.False(app.Get<Button>("button_ReadConfig").Enabled);
                 app.StartDevice();
-                app.Until(() => Module1.ld, 10, "reconnect");
+                app.Until(() => Module1.isDeviceConnected, 10, "reconnect");
                 Assert.Equal("Connected", app.Text("label_status"));
             }
         }
@@ -148,7 +148,7 @@ namespace ServiceSoftware.Tests
                     app.Click("button_SetDeviceAddressForServiceCom");
                     app.Pass();
                     Assert.Equal(1, frames);
-                    Assert.False(Module1.le);
+                    Assert.False(Module1.isServiceComValid);
                     Assert.True(app.IsRed());
                     Assert.Equal("Communication error with Device", app.Text("label_status"));
                 }
@@ -167,8 +167,8 @@ namespace ServiceSoftware.Tests
                 app.StartDevice(1600);
                 app.Connect();
                 app.Pass();
-                Assert.True(Module1.la);
-                Assert.False(Module1.ld);
+                Assert.True(Module1.isWrongVersionConnected);
+                Assert.False(Module1.isDeviceConnected);
                 Assert.Equal("Wrong device or firmware version", app.Text("label_status"));
                 Assert.False(app.Get<Button>("button_ReadConfig").Enabled);
                 Assert.False(app.Get<Button>("button_WriteConfig").Enabled);
@@ -186,9 +186,9 @@ namespace ServiceSoftware.Tests
                 app.Until(() => app.Get<Button>("button_Reset").Enabled, 5, "flash ready");
                 app.Click("button_Reset");
                 app.Pass();
-                Assert.True(Module1.jo);
+                Assert.True(Module1.isResetPending);
                 Assert.Equal("Reset is pending", app.Tcp("Is Connected"));
-                app.Until(() => Module1.ld && !Module1.jo, 10, "reconnect after reset");
+                app.Until(() => Module1.isDeviceConnected && !Module1.isResetPending, 10, "reconnect after reset");
                 Assert.Equal("OK", app.Tcp("Is Connected"));
             }
         }
@@ -215,7 +215,7 @@ namespace ServiceSoftware.Tests
                 Assert.Contains("New address 7 set.", app.Messages[1]);
                 app.Set("textBox_DeviceAddressForServiceCom", "7");
                 app.Click("button_SetDeviceAddressForServiceCom");
-                app.Until(() => Module1.ld, 10, "connection at address 7");
+                app.Until(() => Module1.isDeviceConnected, 10, "connection at address 7");
             }
         }
 

@@ -39,7 +39,7 @@ namespace ServiceSoftware.Tests
                 app.Pass();
                 Assert.Contains("EER_PAR_NOT_AVAILABLE", results.Cast<string>().Last());
                 app.Pass();
-                Assert.True(Module1.ld);
+                Assert.True(Module1.isDeviceConnected);
             }
         }
     }

@@ -23,7 +23,7 @@ namespace ServiceSoftware.Tests
                 app.Until(() => app.Tcp("Bootloader|Get Status").StartsWith("Done"), 20, "update done");
                 Assert.Equal("Done|100|", app.Tcp("Bootloader|Get Status"));
                 Assert.Equal(130u, app.Dev.GetValue(102, 1));
-                app.Until(() => Module1.ld, 5, "identify");
+                app.Until(() => Module1.isDeviceConnected, 5, "identify");
                 Assert.Equal("1.30", app.Text("label_uc_Version"));
                 Assert.Equal("Connected", app.Text("label_status"));
             }
@@ -43,7 +43,7 @@ namespace ServiceSoftware.Tests
                 app.Until(() => app.Messages.Count > 0, 20, "error message");
                 Assert.Contains(error, app.Messages[0]);
                 Assert.Equal(120u, app.Dev.GetValue(102, 1));
-                Assert.False(Module1.kv);
+                Assert.False(Module1.isBootloader_Running);
             }
         }
 

@@ -8,25 +8,25 @@ namespace msclr.interop
 
         private unsafe void ReleaseHandle()
         {
-            Module1.rr((void*)_ptr);
+            Module1.FreeNativeMemory((void*)_ptr);
             GC.KeepAlive(this);
         }
 
         private unsafe void Release()
         {
-            Module1.rr((void*)_ptr);
+            Module1.FreeNativeMemory((void*)_ptr);
             GC.KeepAlive(this);
         }
 
         /// <summary>
-        /// Both branches free the same pointer through Module1.rr, so disposing and finalizer-style
+        /// Both branches free the same pointer through Module1.FreeNativeMemory, so disposing and finalizer-style
         /// paths behave alike.
         /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
         {
             if (disposing)
             {
-                Module1.rr((void*)_ptr);
+                Module1.FreeNativeMemory((void*)_ptr);
                 GC.KeepAlive(this);
             }
             else
@@ -36,7 +36,7 @@ namespace msclr.interop
         }
 
         /// <summary>
-        /// Calling Dispose twice passes the same pointer to Module1.rr again, because _ptr is never
+        /// Calling Dispose twice passes the same pointer to Module1.FreeNativeMemory again, because _ptr is never
         /// reset.
         /// </summary>
         public void Dispose()
