@@ -105,7 +105,6 @@ namespace ServiceSoftware
                     {
                         this.components.Dispose();
                     }
-                    System.GC.KeepAlive(this);
                 }
                 finally
                 {

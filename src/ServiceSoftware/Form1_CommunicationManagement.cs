@@ -18,8 +18,6 @@ namespace ServiceSoftware
             {
                 textBox_debug.AppendText(String.Format(format, args) + Environment.NewLine);
             }
-
-			GC.KeepAlive(this);
         }
 
         private void DebugMsg(String s)
@@ -28,8 +26,6 @@ namespace ServiceSoftware
             {
                 textBox_debug.AppendText(s + Environment.NewLine);
             }
-
-            GC.KeepAlive(this);
         }
 
 		private string ServerErrorCodeToText(byte code)
@@ -49,7 +45,6 @@ namespace ServiceSoftware
 				default: errorText = String.Format("Unknown Server Error Code {0}", code);  break;
 			}
 
-			GC.KeepAlive(this);
 			return errorText;
 		}
 
@@ -342,7 +337,6 @@ namespace ServiceSoftware
 
 			// Adds jitter to the retry delay so it falls between 100 and 199 ms.
 			int ms = (Module1.rand() % 100) + 100;
-            GC.KeepAlive(this);
 			return ms;
         }
 
@@ -374,8 +368,6 @@ namespace ServiceSoftware
 				Module1.FT_Close(Module1.ftHandle); /* Close USB device                           */
 				Module1.ftHandle = null;
 			}
-
-            GC.KeepAlive(this);
 		}
 
         private void ETH_CommError()
@@ -386,8 +378,6 @@ namespace ServiceSoftware
             {
                 oTempStream.Close();
             }
-
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -475,8 +465,6 @@ namespace ServiceSoftware
 			SeSoTCP_Run();
 
 			timer_com.Enabled = Module1.isTimerComEnabled;
-
-            GC.KeepAlive(this);
         }
 
 		private void initialise_service()
@@ -494,8 +482,6 @@ namespace ServiceSoftware
                 // Clearing Module1.isResetPending here cancels a pending reset once a good read has succeeded.
                 Module1.isResetPending = false; //reset is OK now! /* If a reset is pending, the pending reset gets canceled now. */
             }
-
-            GC.KeepAlive(this);
         }
 
 		/// <summary>
@@ -533,8 +519,6 @@ namespace ServiceSoftware
 					// Reconnect attempts use the interval from FTDI_GetTimeToWaitForUSB.
 					timer_com.Interval = FTDI_GetTimeToWaitForUSB();
 				}
-
-                GC.KeepAlive(this);
 			}
 		}
 
@@ -566,8 +550,6 @@ namespace ServiceSoftware
 					MessageBox.Show("CommSetTimeout: unexpected case!", "LDD Service Software", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					break;
 			}
-
-            GC.KeepAlive(this);
         }
 
 		private void ServiceEvents()
@@ -598,8 +580,6 @@ namespace ServiceSoftware
 					MessageBox.Show("Write Configuration Error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
 			}
-
-            GC.KeepAlive(this);
         }
 
 		private void ServiceSpecialFunctions()
@@ -607,8 +587,6 @@ namespace ServiceSoftware
 			//adjust Actula Load data on the loadbar
 			label_Bar_ActCurrent.Text = label_PAR_LDD_CURRENT_ACT_AVG.Text + " A" ;
 			label_Bar_ActVoltage.Text = label_PAR_LDD_VOLTAGE_ACT_AVG.Text + " V" ;
-
-            GC.KeepAlive(this);
         }
 
 		private void ServiceCom_UpdatePbcResxPins()
@@ -687,8 +665,6 @@ namespace ServiceSoftware
 				label_PAR_PBC_GPIO9_InputState.Text = "?";
 				label_PAR_PBC_GPIO10_InputState.Text = "?";
 			}
-
-            GC.KeepAlive(this);
         }
 
 		/// <summary>
@@ -775,17 +751,14 @@ namespace ServiceSoftware
 		{
 			if (value.CompareTo("true") == 0)
             {
-                GC.KeepAlive(this);
 				return true;
             }
             if (value.CompareTo("True") == 0)
             {
-                GC.KeepAlive(this);
 				return true;
             }
             if (value.CompareTo("TRUE") == 0)
             {
-                GC.KeepAlive(this);
 				return true;
             }
 			return false;
@@ -802,8 +775,6 @@ namespace ServiceSoftware
 				openFileDialog_hex.InitialDirectory = "";
 				button_UpdateDevice.Enabled = true;
 			}
-
-            GC.KeepAlive(this);
         }
 
 		/// <summary>
@@ -825,8 +796,6 @@ namespace ServiceSoftware
 			{
 				label_BootloaderStatus.Text = "Idle";
 			}
-
-            GC.KeepAlive(this);
         }
 
 		private void BootloaderErrorGeneral(string text)
@@ -841,8 +810,6 @@ namespace ServiceSoftware
 			{
 				MessageBox.Show(ErrorMessage, "Bootloader Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
-
-            GC.KeepAlive(this);
         }
 
 		/// <summary>
@@ -946,7 +913,6 @@ namespace ServiceSoftware
 			}
 			else
 			{
-				GC.KeepAlive(this);
 				return false;
 			}
 
@@ -973,7 +939,6 @@ namespace ServiceSoftware
 			{
 				return false;
 			}
-			GC.KeepAlive(this);
 			return true;
 		}
 
@@ -981,7 +946,6 @@ namespace ServiceSoftware
 		{
 			if (BootloaderBinaryReader.BaseStream.Position < BootloaderBinaryReader.BaseStream.Length)
             {
-                GC.KeepAlive(this);
 				return false;
             }
 
@@ -993,21 +957,17 @@ namespace ServiceSoftware
 			// ReadChar decodes the stream with the reader's encoding, which is UTF-8 by default. A
 			// byte of 0x80 or above may not come back as the same value.
 			sbyte value = (sbyte)BootloaderBinaryReader.ReadChar();
-            GC.KeepAlive(this);
 			return value;
 		}
 
 		private void FirmwareSource_fseek(uint position)
 		{
 			BootloaderBinaryReader.BaseStream.Position = position;
-
-            GC.KeepAlive(this);
         }
 
 		private void FirmwareSource_fclose()
 		{
 			BootloaderBinaryReader.Close();
-            GC.KeepAlive(this);
 		}
 
 		private void ExportCSV()
@@ -1017,8 +977,6 @@ namespace ServiceSoftware
 			{
 				CSV_DataTableToCSVFile(dataSet1.Tables["TMonitor"], saveFileDialog_CSV.FileName, checkBox_ExportAllValuesToCSV.Checked);
 			}
-
-            GC.KeepAlive(this);
         }
 
 		private void CSV_ClearData()
@@ -1027,15 +985,12 @@ namespace ServiceSoftware
 			dataSet1.Tables[table].Rows.Clear();
 			// The collection is forced so that memory from a large history is released right away.
 			GC.Collect();
-
-            GC.KeepAlive(this);
 		}
 
 		private void CreateFile_mepar()
 		{
 			if (saveFileDialog_mepar.ShowDialog() != DialogResult.OK)
 			{
-                GC.KeepAlive(this);
 				return;
 			}
 
@@ -1048,8 +1003,6 @@ namespace ServiceSoftware
 			
 			of1.Write(meparData);
 			of1.Close();
-
-            GC.KeepAlive(this);
         }
 
 		/// <summary>
@@ -1150,16 +1103,12 @@ namespace ServiceSoftware
 						break;
 				}
             }
-
-            GC.KeepAlive(this);
         }
 
 		private void SeSoTCP_AddTxMessage(string NewSub)
 		{
 			string NewMessage = SeSoTCP_TxMesssage + NewSub + "<";
 			SeSoTCP_TxMesssage = NewMessage;
-
-            GC.KeepAlive(this);
         }
 
 		/// <summary>

@@ -26,7 +26,6 @@ namespace ServiceSoftware
         void FeatureUnlock_ErrorMsg(string msg)
         {
             MessageBox.Show(msg, "Feature License Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            GC.KeepAlive(this);
         }
 
     }

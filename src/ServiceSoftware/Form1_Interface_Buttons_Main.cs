@@ -42,7 +42,6 @@ namespace ServiceSoftware
                 textBox_login.Enabled = false;
             }
             textBox_login.Text = "";
-            GC.KeepAlive(this);
         }
 
         /* Button Import .ini/.csv offres possibility  to import verified shunt configuration by external source */
@@ -163,7 +162,6 @@ namespace ServiceSoftware
         {
             byte RdpLevel = ComGetRdpLevel();
             label_RdpLevelOutput.Text = String.Format("{0}", RdpLevel);
-            GC.KeepAlive(this);
         }
 
         private void button_SetRdpLevel0_Click(object sender, EventArgs e)
@@ -176,8 +174,6 @@ namespace ServiceSoftware
             {
                 MessageBox.Show("Could probably not set the desired RDP Level. But it is normal, that the device performs a Mass Erase.", "Set RDP Level", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            
-            GC.KeepAlive(this);
         }
 
         private void button_SetRdpLevel1_Click(object sender, EventArgs e)
@@ -190,8 +186,6 @@ namespace ServiceSoftware
             {
                 MessageBox.Show("Could probably not set the desired RDP Level. ", "Set RDP Level", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-
-            GC.KeepAlive(this);
         }
 
         private void button_SetRdpLevel2_Click(object sender, EventArgs e)
@@ -204,8 +198,6 @@ namespace ServiceSoftware
             {
                 MessageBox.Show("Could probably not set the desired RDP Level. ", "Set RDP Level", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-
-            GC.KeepAlive(this);
         }
     }
 }

@@ -44,7 +44,6 @@ namespace ServiceSoftware
                     Part += "s";
                 }
             }
-            GC.KeepAlive(this);
             return Part;
         }
 
@@ -66,7 +65,6 @@ namespace ServiceSoftware
                 Module1.FT_Close(Module1.ftHandle);
                 Module1.ftHandle = null;
             }
-            GC.KeepAlive(this);
         }
 
         private void timer_com_Tick(object sender, EventArgs e)

@@ -21,7 +21,6 @@ namespace ServiceSoftware
         private void LUT_ErrorMsg(string msg)
         {
             MessageBox.Show(msg, "Lookup Table Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            GC.KeepAlive(this);
         }
     }
 }

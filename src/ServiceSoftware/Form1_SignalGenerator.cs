@@ -19,7 +19,6 @@ namespace ServiceSoftware
             {
                 graph_components[i].Visible = visible;
             }
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -40,7 +39,6 @@ namespace ServiceSoftware
             }
 
             Dest.Text = val.ToString("F1") + " " + unit;
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -65,8 +63,6 @@ namespace ServiceSoftware
             }
 
             Dest.Text = time_ms.ToString("F3") + " " + unit;
-
-            GC.KeepAlive(this);
         }
       
        /// <summary>

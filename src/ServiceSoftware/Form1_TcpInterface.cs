@@ -187,8 +187,6 @@ namespace ServiceSoftware
                 param_Value = "ERROR Exception: ";
                 SeSoTCP_AddTxMessage(param_Value + ex.Message);
             }
-
-            GC.KeepAlive(this);
         }
 
         void SeSoTCP_SetTextBox(TextBox textBoxVal, string Value)
@@ -422,8 +420,6 @@ namespace ServiceSoftware
                 mess = "ERROR Exception: ";
                 SeSoTCP_AddTxMessage(mess + ex.Message);
             }
-
-            GC.KeepAlive(this);
         }
 
         private void TCPIF_ReadMeComParameter(string[] Fields)
@@ -443,14 +439,12 @@ namespace ServiceSoftware
                 s = "ERROR Exception: ";
                 SeSoTCP_AddTxMessage(s + ex.Message);
             }
-            GC.KeepAlive(this);
         }
 
         /* Copy content from labelValue to Tx textBox */
         void SeSoTCP_ReadLabel(Label labelValue)
         {
             SeSoTCP_AddTxMessage((string)labelValue.Tag);
-            GC.KeepAlive(this);
         }
 
         private void TCPIF_ImportCalibration(string[] Fields)
@@ -521,7 +515,6 @@ namespace ServiceSoftware
                 s = "ERROR Exception: ";
                 SeSoTCP_AddTxMessage(s + ex.Message);
             }
-            GC.KeepAlive(this);
         }
 
 
@@ -610,7 +603,6 @@ namespace ServiceSoftware
                 s = "ERROR Exception: ";
                 SeSoTCP_AddTxMessage(s + ex.Message);
             }
-            GC.KeepAlive(this);
         }
 
         private void TCPIF_Bootloader(string[] Fields)
@@ -650,7 +642,6 @@ namespace ServiceSoftware
                 mess = "SeSo Exception: ";
                 SeSoTCP_AddTxMessage(mess + ex.Message);
             }
-            GC.KeepAlive(this);
         }
     }
 }

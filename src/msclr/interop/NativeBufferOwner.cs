@@ -9,13 +9,11 @@ namespace msclr.interop
         private unsafe void ReleaseHandle()
         {
             Module1.FreeNativeMemory((void*)_ptr);
-            GC.KeepAlive(this);
         }
 
         private unsafe void Release()
         {
             Module1.FreeNativeMemory((void*)_ptr);
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -27,7 +25,6 @@ namespace msclr.interop
             if (disposing)
             {
                 Module1.FreeNativeMemory((void*)_ptr);
-                GC.KeepAlive(this);
             }
             else
             {
@@ -43,7 +40,6 @@ namespace msclr.interop
         {
             Dispose(true);
             GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
         }
     }
 }

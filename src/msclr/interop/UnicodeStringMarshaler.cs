@@ -14,7 +14,6 @@ namespace msclr.interop
             IntPtr ip = Marshal.StringToHGlobalUni(_from_object);
             this._ip = ip;
             *_to_object = (char*)(void*)ip;
-            GC.KeepAlive(this);
         }
 
         private void ReleaseHandle()
@@ -28,7 +27,6 @@ namespace msclr.interop
             // frees it again.
             if (_ip != System.IntPtr.Zero)
                 Marshal.FreeHGlobal(_ip);
-            GC.KeepAlive(this);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -42,7 +40,6 @@ namespace msclr.interop
         {
             Dispose(true);
             GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
         }
         private IntPtr _ip;
     }

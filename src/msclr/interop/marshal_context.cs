@@ -34,7 +34,6 @@ namespace msclr.interop
                 }
                 while (enumerator.MoveNext());
             }
-            GC.KeepAlive(this);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -50,7 +49,6 @@ namespace msclr.interop
         {
             Dispose(true);
             GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
         }
     }
 }
