@@ -22,7 +22,6 @@ namespace ServiceSoftware
                 base.Dispose(true);
                 throw;
             }
-            return;
         }
 
         private void InitializeComponent()
@@ -93,11 +92,9 @@ namespace ServiceSoftware
 
         }
 
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(
-            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

@@ -110,8 +110,7 @@ namespace ServiceSoftware
 
         private byte HEXtoChar(byte uchigh, byte uclow)
 		{
-			int temp1 = HEXtoNr(uchigh) * 16;
-            return (byte)(HEXtoNr(uclow) + temp1);
+			return (byte)(HEXtoNr(uchigh) * 16 + HEXtoNr(uclow));
 		}
 
 		unsafe private byte HexToDigit(byte* uc)
@@ -124,8 +123,7 @@ namespace ServiceSoftware
 		/// </summary>
 		unsafe private byte HexToUc(byte* uc)
 		{
-			byte LSB = HEXtoNr(*(uc + 1));
-			return (byte)((HEXtoNr(*uc) * 16) + LSB);
+			return HEXtoChar(*uc, *(uc + 1));
 		}
 
 		/// <summary>
@@ -134,11 +132,7 @@ namespace ServiceSoftware
 		/// </summary>
 		unsafe private uint HexToUi(byte* uc)
 		{
-			int temp2, temp3;
-			int LSB = HEXtoNr(*(uc + 1));
-			temp3 = ((HEXtoNr(*uc) * 16) + LSB) * 16;
-			temp2 = ((HEXtoNr(*(uc + 2))) + temp3) * 16;
-			return (uint)((HEXtoNr(*(uc + 3)) + temp2));
+			return (uint)(HexToUc(uc) * 256 + HexToUc(uc + 2));
 		}
 
 		/// <summary>
@@ -147,15 +141,7 @@ namespace ServiceSoftware
 		/// </summary>
 		unsafe private uint HexToUl(byte* @in)
 		{
-			uint temp0, temp1, temp2, temp3, temp4, temp5;
-			uint LSB = HEXtoNr(*(@in+1));
-			temp5 = ((HEXtoNr(*@in) * 16u) + LSB) * 16;
-			temp4 = (HEXtoNr(*(@in + 2)) + temp5) * 16;
-			temp3 = (HEXtoNr(*(@in + 3)) + temp4) * 16;
-			temp2 = (HEXtoNr(*(@in + 4)) + temp3) * 16;
-			temp1 = (HEXtoNr(*(@in + 5)) + temp2) * 16;
-			temp0 = (HEXtoNr(*(@in + 6)) + temp1) * 16;
-			return HEXtoNr(*(@in + 7)) + temp0;
+			return (HexToUi(@in) << 16) + HexToUi(@in + 4);
 		}
 
 		/// <summary>
@@ -336,8 +322,7 @@ namespace ServiceSoftware
             }
 
 			// Adds jitter to the retry delay so it falls between 100 and 199 ms.
-			int ms = (Module1.rand() % 100) + 100;
-			return ms;
+			return (Module1.rand() % 100) + 100;
         }
 
         private int FTDI_GetTimeToWaitForUSB()
@@ -373,10 +358,9 @@ namespace ServiceSoftware
         private void ETH_CommError()
         {
             ETHCom.Close();
-            NetworkStream oTempStream = netStream;
-            if (oTempStream != null)
+            if (netStream != null)
             {
-                oTempStream.Close();
+                netStream.Close();
             }
         }
 
@@ -386,8 +370,6 @@ namespace ServiceSoftware
         /// </summary>
         private void CommunicationManagement()
 		{
-			bool on = true;
-
 			//Initialization
 			timer_com.Enabled = false;
 
@@ -400,7 +382,7 @@ namespace ServiceSoftware
                 FTDI_ComManagement();
             }
 
-			if (Module1.isDeviceConnected == on)
+			if (Module1.isDeviceConnected)
 			{
 				button_ReadConfig.Enabled = true;
 				button_WriteConfig.Enabled = true;
@@ -435,7 +417,7 @@ namespace ServiceSoftware
 					ResetTheDevice();
 				}
 
-				if(Module1.isDeviceConnected == on)
+				if(Module1.isDeviceConnected)
 				{
 
 					if (checkBox_DisableSericeCom.Checked == false)
@@ -469,8 +451,7 @@ namespace ServiceSoftware
 
 		private void initialise_service()
 		{
-			Color Lime = Color.Lime;
-			panel_connect.BackColor = Lime;
+			panel_connect.BackColor = Color.Lime;
 			label_status.Text = "Connected";
 			PAR_Config(9);
 			if (Module1.isDeviceConnected)
@@ -503,8 +484,7 @@ namespace ServiceSoftware
 				if(Module1.isResetPending == false)
 				{
 					label_status.Text = "Communication error with Device";
-					Color Red = Color.Red;
-					panel_connect.BackColor = Red;
+					panel_connect.BackColor = Color.Red;
 
                     if (Module1.isEthernetSelected == true)
                     {
@@ -531,20 +511,20 @@ namespace ServiceSoftware
 			switch(Timeout)
 			{
 				case STimeout.STIME_READBACK:
-					Module1.ReplyTimeout = (uint)300;
-					Module1.TotalTimeout = (uint)3000;
+					Module1.ReplyTimeout = 300;
+					Module1.TotalTimeout = 3000;
 					break;
 				case STimeout.STIME_THROTTLE:
-					Module1.ReplyTimeout = (uint)100;
-					Module1.TotalTimeout = (uint)3000;
+					Module1.ReplyTimeout = 100;
+					Module1.TotalTimeout = 3000;
 					break;
 				case STimeout.STIME_LONG:
-					Module1.ReplyTimeout = (uint)10000;
-					Module1.TotalTimeout = (uint)32000;
+					Module1.ReplyTimeout = 10000;
+					Module1.TotalTimeout = 32000;
 					break;
 				case STimeout.STIME_NORMAL:
-					Module1.ReplyTimeout = (uint)1000;
-					Module1.TotalTimeout = (uint)3000;
+					Module1.ReplyTimeout = 1000;
+					Module1.TotalTimeout = 3000;
 					break;
 				default:
 					MessageBox.Show("CommSetTimeout: unexpected case!", "LDD Service Software", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -593,11 +573,10 @@ namespace ServiceSoftware
 		{
 			//Details korrigieren
 			uint ui;
-			string question = "?";
 
 			// "?" means the state is unknown. Otherwise the label holds a decimal bitmask where
 			// bit 0 is GPIO1 and bit 9 is GPIO10. Example: 5 sets GPIO1 and GPIO3.
-			if (label_PAR_PBC_RES_InputState.Text != question)
+			if (label_PAR_PBC_RES_InputState.Text != "?")
 			{
 				// This throws if the label holds any text other than "?" that is not an unsigned
 				// integer.
@@ -770,8 +749,7 @@ namespace ServiceSoftware
 			{
 				textBox_BootloaderPath.Text = openFileDialog_hex.FileName;
 				// Selecting the last character scrolls the path box so the file name is visible.
-				int txtSize = textBox_BootloaderPath.Text.Length - 1;
-				textBox_BootloaderPath.Select(txtSize, 1);
+				textBox_BootloaderPath.Select(textBox_BootloaderPath.Text.Length - 1, 1);
 				openFileDialog_hex.InitialDirectory = "";
 				button_UpdateDevice.Enabled = true;
 			}
@@ -956,8 +934,7 @@ namespace ServiceSoftware
 		{
 			// ReadChar decodes the stream with the reader's encoding, which is UTF-8 by default. A
 			// byte of 0x80 or above may not come back as the same value.
-			sbyte value = (sbyte)BootloaderBinaryReader.ReadChar();
-			return value;
+			return (sbyte)BootloaderBinaryReader.ReadChar();
 		}
 
 		private void FirmwareSource_fseek(uint position)
@@ -981,8 +958,7 @@ namespace ServiceSoftware
 
 		private void CSV_ClearData()
 		{
-			string table = "TMonitor";
-			dataSet1.Tables[table].Rows.Clear();
+			dataSet1.Tables["TMonitor"].Rows.Clear();
 			// The collection is forced so that memory from a large history is released right away.
 			GC.Collect();
 		}
@@ -1012,7 +988,6 @@ namespace ServiceSoftware
 		/// </summary>
 		private void SeSoTCP_Run()
 		{
-			bool on = true;
 			if (Module1.isSeSoTCP_Enabled)
 			{
 				switch (Module1.SeSoTCP_State)
@@ -1025,10 +1000,8 @@ namespace ServiceSoftware
 					case 1:
 						if (SeSoTCP_Listener.Pending() == true)
 						{
-							TcpClient client = SeSoTCP_Listener.AcceptTcpClient();
-							SeSoTCP_Client = client;
-							NetworkStream stream = client.GetStream();
-							SeSoTCP_Stream = stream;
+							SeSoTCP_Client = SeSoTCP_Listener.AcceptTcpClient();
+							SeSoTCP_Stream = SeSoTCP_Client.GetStream();
 							SeSoTCP_RxMessage = "";
 							Module1.SeSoTCP_State = 2;
 						}
@@ -1042,15 +1015,14 @@ namespace ServiceSoftware
 							{
 								byte[] bRead = new byte[1024];
 								int NrOfBytes = SeSoTCP_Stream.Read(bRead, 0, bRead.Length);
-								string RxMessageTemp = SeSoTCP_RxMessage + System.Text.Encoding.ASCII.GetString(bRead, 0, NrOfBytes);
-                                SeSoTCP_RxMessage = RxMessageTemp;
+								SeSoTCP_RxMessage += Encoding.ASCII.GetString(bRead, 0, NrOfBytes);
 
                                 // A frame starts after the last '>' before the first carriage
                                 // return. Until a full frame arrives, the partial text is kept
                                 // across ticks.
                                 int Start = -1;
 								int End = -1;
-								for (int i = 0; i < RxMessageTemp.Length; i++)
+								for (int i = 0; i < SeSoTCP_RxMessage.Length; i++)
 								{
 									if (SeSoTCP_RxMessage[i] == '>')
 										Start = i;
@@ -1082,22 +1054,19 @@ namespace ServiceSoftware
 						// The placeholder is resolved here, one pass after the request was queued.
 						// That lets a Read or Write Config run first and decide between OK and an
 						// error text.
-						if (Module1.isDeviceConnected == on)
+						if (Module1.isDeviceConnected)
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "OK");
 						else if (Module1.isWrongVersionConnected == true)
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "WORNG_VERSION_CONNECTED");
 						else
 							SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Replace("!OK_IF_NO_COM_ERROR!", "ERROR COM");
 
-						int SubStrSize;
 						// This drops the last character, the trailing "<". If no part was added,
 						// it drops the ">" instead and the reply is just a newline.
-						SubStrSize = SeSoTCP_TxMesssage.Length - 1;
-						SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Substring(0, SubStrSize);
+						SeSoTCP_TxMesssage = SeSoTCP_TxMesssage.Substring(0, SeSoTCP_TxMesssage.Length - 1);
 
-						string MsgToSend = SeSoTCP_TxMesssage + System.Environment.NewLine;
-						SeSoTCP_TxMesssage = MsgToSend;
-						byte[] Msg = System.Text.Encoding.ASCII.GetBytes(MsgToSend);
+						SeSoTCP_TxMesssage += Environment.NewLine;
+						byte[] Msg = Encoding.ASCII.GetBytes(SeSoTCP_TxMesssage);
 						SeSoTCP_Stream.Write(Msg, 0, Msg.Length);
 						Module1.SeSoTCP_State = 2;
 						break;
@@ -1107,8 +1076,7 @@ namespace ServiceSoftware
 
 		private void SeSoTCP_AddTxMessage(string NewSub)
 		{
-			string NewMessage = SeSoTCP_TxMesssage + NewSub + "<";
-			SeSoTCP_TxMesssage = NewMessage;
+			SeSoTCP_TxMesssage += NewSub + "<";
         }
 
 		/// <summary>

@@ -10,13 +10,13 @@ namespace ServiceSoftware
         /// </summary>
         private void FeatureUnlock_Functions()
         {
-            Control[] graph_FF_controls = new Control[] { tabPage_LoadCharacterization, groupBoxFeedForward, groupBoxFeedForwardPID };
-            Control[] graph_LPC_controls = new Control[] { tabPage_LightPowerControl };
+            Control[] FF_controls = new Control[] { tabPage_LoadCharacterization, groupBoxFeedForward, groupBoxFeedForwardPID };
+            Control[] LPC_controls = new Control[] { tabPage_LightPowerControl };
 
             FeatureUnlock_UpdateLicenseStatus();
 
-            FeatureUnlock_UpdateFeatureStatus(54010, 54012, label_PAR_FKU_LPC_Status, label_FKU_LPC_TimeRemaining, graph_LPC_controls, 160);
-            FeatureUnlock_UpdateFeatureStatus(54015, 54017, label_PAR_FKU_FeedForward_Status, label_FKU_FeedForward_TimeRemaining, graph_FF_controls, 161);
+            FeatureUnlock_UpdateFeatureStatus(54010, 54012, label_PAR_FKU_LPC_Status, label_FKU_LPC_TimeRemaining, LPC_controls, 160);
+            FeatureUnlock_UpdateFeatureStatus(54015, 54017, label_PAR_FKU_FeedForward_Status, label_FKU_FeedForward_TimeRemaining, FF_controls, 161);
         }
 
         /// <summary>

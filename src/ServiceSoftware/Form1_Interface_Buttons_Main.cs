@@ -28,12 +28,9 @@ namespace ServiceSoftware
             val = String.IsInterned(val);
             if (val == password)
             {
-                TabPage page = tabPage_ME;
-                tabControl1.TabPages.Add(page);
-                TabPage page2 = tabPage_Control;
-                tabControl1.TabPages.Add(page2);
-                TabPage page3 = tabPage_Debug;
-                tabControl1.TabPages.Add(page3);
+                tabControl1.TabPages.Add(tabPage_ME);
+                tabControl1.TabPages.Add(tabPage_Control);
+                tabControl1.TabPages.Add(tabPage_Debug);
                 groupBox_SystemDebugValues.Visible = true;
                 groupBoxPowerStagePhaseMonitoring.Visible = true;
                 groupBoxPowerStageTemperatureMonitoring.Visible = true;

@@ -50,9 +50,9 @@ namespace ServiceSoftware
         {
             double time_ms;
 
-            double latenz_time_us = SignalGenerator_GetCycleDuration(signal_is_custom);
+            double cycle_duration_ms = SignalGenerator_GetCycleDuration(signal_is_custom);
 
-            time_ms = (Convert.ToDouble(Src.Text) * latenz_time_us);
+            time_ms = (Convert.ToDouble(Src.Text) * cycle_duration_ms);
 
             var unit = "ms";
 

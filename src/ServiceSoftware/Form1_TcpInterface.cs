@@ -12,7 +12,6 @@ namespace ServiceSoftware
         {
             string s;
             string paramter;
-            string param_Value;
             try
             {
                 paramter = Fields[1];
@@ -184,8 +183,7 @@ namespace ServiceSoftware
             }
             catch (Exception ex)
             {
-                param_Value = "ERROR Exception: ";
-                SeSoTCP_AddTxMessage(param_Value + ex.Message);
+                SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
             }
         }
 
@@ -228,7 +226,6 @@ namespace ServiceSoftware
         private void TCPIF_GetParameter(string[] Fields)
         {
             string parameter;
-            string mess;
 
             try
             {
@@ -417,27 +414,22 @@ namespace ServiceSoftware
             }
             catch (Exception ex)
             {
-                mess = "ERROR Exception: ";
-                SeSoTCP_AddTxMessage(mess + ex.Message);
+                SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
             }
         }
 
         private void TCPIF_ReadMeComParameter(string[] Fields)
         {
-            string s;
             try
             {
-                uint ClassId;
-                uint ParamId;
-                ClassId = Convert.ToUInt32(Fields[1]);
-                ParamId = Convert.ToUInt32(Fields[2]);
+                uint ParId = Convert.ToUInt32(Fields[1]);
+                uint Instance = Convert.ToUInt32(Fields[2]);
 
-                SeSoTCP_ReadMeComPar((int)ClassId, (int)ParamId);
+                SeSoTCP_ReadMeComPar((int)ParId, (int)Instance);
             }
             catch (Exception ex)
             {
-                s = "ERROR Exception: ";
-                SeSoTCP_AddTxMessage(s + ex.Message);
+                SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
             }
         }
 
@@ -449,8 +441,6 @@ namespace ServiceSoftware
 
         private void TCPIF_ImportCalibration(string[] Fields)
         {
-            string s;
-
             try
             {
                 if (Fields[1] == "Ext Temp")
@@ -512,8 +502,7 @@ namespace ServiceSoftware
             }
             catch (Exception ex)
             {
-                s = "ERROR Exception: ";
-                SeSoTCP_AddTxMessage(s + ex.Message);
+                SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
             }
         }
 
@@ -534,8 +523,7 @@ namespace ServiceSoftware
         {
             int RdpLevel;
             byte RdpLevelToSet;
-            string s, mess;
-            bool isSuccess;
+            string mess;
 
             try
             {
@@ -587,8 +575,7 @@ namespace ServiceSoftware
                         return;
                     }
 
-                    isSuccess = ComSetRdpLevel(RdpLevelToSet);
-                    if (isSuccess == true)
+                    if (ComSetRdpLevel(RdpLevelToSet) == true)
                     {
                         SeSoTCP_AddTxMessage("OK");
                     }
@@ -600,14 +587,13 @@ namespace ServiceSoftware
             }
             catch (Exception ex)
             {
-                s = "ERROR Exception: ";
-                SeSoTCP_AddTxMessage(s + ex.Message);
+                SeSoTCP_AddTxMessage("ERROR Exception: " + ex.Message);
             }
         }
 
         private void TCPIF_Bootloader(string[] Fields)
         {
-            string s, mess;
+            string s;
             try
             {
                 s = Fields[1];
@@ -620,17 +606,11 @@ namespace ServiceSoftware
                 }
                 else if (s == "Get Status")
                 {
-                    string seso_return;
-                    double max;
-                    double percent;
-                    BootloaderSeSoTcpStatuses bootloaderStatus = BootloaderSeSoTcpStatus;
-                    String bootloaderStatusString = Enum.GetName(typeof(BootloaderSeSoTcpStatuses), bootloaderStatus);
+                    String bootloaderStatusString = Enum.GetName(typeof(BootloaderSeSoTcpStatuses), BootloaderSeSoTcpStatus);
                     string errorString = (BootloaderSeSoTcpErrorText ?? "").Replace("\n", ". ");
-                    max = 100.0 / progressBar_Bootloader.Maximum;
-                    percent = progressBar_Bootloader.Value * max;
+                    double percent = progressBar_Bootloader.Value * (100.0 / progressBar_Bootloader.Maximum);
 
-                    seso_return = bootloaderStatusString + "|" + String.Format("{0:F0}", percent) + "|" + errorString;
-                    SeSoTCP_AddTxMessage(seso_return);
+                    SeSoTCP_AddTxMessage(bootloaderStatusString + "|" + String.Format("{0:F0}", percent) + "|" + errorString);
                 }
                 else
                 {
@@ -639,8 +619,7 @@ namespace ServiceSoftware
             }
             catch (Exception ex)
             {
-                mess = "SeSo Exception: ";
-                SeSoTCP_AddTxMessage(mess + ex.Message);
+                SeSoTCP_AddTxMessage("SeSo Exception: " + ex.Message);
             }
         }
     }

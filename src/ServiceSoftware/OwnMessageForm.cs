@@ -50,10 +50,9 @@ namespace ServiceSoftware
             {
                 if (disposing)
                 {
-                    var disposable = components;
-                    if (disposable != null)
+                    if (components != null)
                     {
-                        disposable.Dispose();
+                        components.Dispose();
                     }
                 }
 
@@ -85,21 +84,21 @@ namespace ServiceSoftware
             button1.Name = "button1";
             button1.Size = new Size(177, 46);
             button1.TabIndex = 1;
-            ((Control)button1).Text = "Close";
+            button1.Text = "Close";
             button1.UseVisualStyleBackColor = true;
             button1.Click += new EventHandler(button1_Click);
             // OwnMessageForm
             AutoScaleDimensions = new SizeF(6f, 13f);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(608, 221);
-            this.Controls.Add((Control)button1);
+            this.Controls.Add(button1);
             this.Controls.Add(label1);
             Icon = (Icon)resources.GetObject("$this.Icon");
             MaximizeBox = false;
             MinimizeBox = false;
             this.Name = "OwnMessageForm";
             StartPosition = FormStartPosition.CenterScreen;
-            ((Control)this).Text = "OwnMessageForm";
+            this.Text = "OwnMessageForm";
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -8,12 +8,12 @@ namespace msclr.interop
 
         private unsafe void ReleaseHandle()
         {
-            Module1.FreeNativeMemory((void*)_ptr);
+            Module1.FreeNativeMemory(_ptr);
         }
 
         private unsafe void Release()
         {
-            Module1.FreeNativeMemory((void*)_ptr);
+            Module1.FreeNativeMemory(_ptr);
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace msclr.interop
         {
             if (disposing)
             {
-                Module1.FreeNativeMemory((void*)_ptr);
+                Module1.FreeNativeMemory(_ptr);
             }
             else
             {

@@ -11,9 +11,8 @@ namespace msclr.interop
         /// </summary>
         public unsafe UnicodeStringMarshaler(char** _to_object, string _from_object)
         {
-            IntPtr ip = Marshal.StringToHGlobalUni(_from_object);
-            this._ip = ip;
-            *_to_object = (char*)(void*)ip;
+            _ip = Marshal.StringToHGlobalUni(_from_object);
+            *_to_object = (char*)_ip;
         }
 
         private void ReleaseHandle()
