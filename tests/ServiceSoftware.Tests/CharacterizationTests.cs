@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    /* Jobs 17-19: auto characterization, lookup table, signal generator */
+    /* Auto characterization, lookup table, signal generator */
     public class CharacterizationTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    /* Jobs 3, 4, 5: read and write configuration, out-of-range input, monitoring */
+    /* Read and write configuration, out-of-range input, monitoring */
     public class ConfigTests
     {
         [Fact]

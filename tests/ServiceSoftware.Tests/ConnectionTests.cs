@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    /* Jobs 1, 2, 11, 12, 20, 21: start, connect, lost link, bad reply, wrong device, reset, address, TCP, debug */
+    /* Start, connect, lost link, bad reply, wrong device, reset, address, TCP, debug */
     public class ConnectionTests
     {
         /* Starts the built program as the README does; USB, its start choice, reaches the stand-in */

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    /* Job 10: Control tab read, write int32/float32, limits, device error code; TCP Read MeComParameter */
+    /* Control tab read, write int32/float32, limits, device error code; TCP Read MeComParameter */
     public class ControlTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    /* Jobs 7, 8, 9: monitor log and CSV, configuration file export/import, mepar */
+    /* Monitor log and CSV, configuration file export/import, mepar */
     public class FileTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ServiceSoftware.Tests
 {
-    /* Jobs 13-16: firmware update, readout protection level, FreeRTOS statistics, licence */
+    /* Firmware update, readout protection level, FreeRTOS statistics, licence */
     public class MaintenanceTests
     {
         const string Record = ":0102030405F1\r\n";
